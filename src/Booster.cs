@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using UnityEngine;
 
+public delegate void BoosterUsedHandler(Booster booster);
+
 public class Booster : MonoBehaviour {
     public const float HorizontalBoostSpeed = 6.5f;
     public const float Timeout = 1f;

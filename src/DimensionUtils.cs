@@ -1,5 +1,14 @@
 using UnityEngine;
 
+/// <summary>
+/// The two dimensions; objects belong to one through the layer of the same name.
+/// </summary>
+public enum Dimension {
+    None,
+    Positive,
+    Negative
+}
+
 public static class DimensionUtils {
     public static Dimension GetOppositeDimension (this Dimension dimension) {
         if (dimension == Dimension.Positive) return Dimension.Negative;

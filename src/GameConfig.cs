@@ -68,6 +68,7 @@ public class GameVideoConfig
 	/// </summary>
 	public void Apply()
 	{
+		Screen.SetResolution(Resolution.width, Resolution.height, FullScreen, Resolution.refreshRate);
 		foreach (GameObject go in Object.FindObjectsOfType<GameObject>())
 		{
 			go.SendMessage("OnVideoConfigApplied", this, SendMessageOptions.DontRequireReceiver);

@@ -2,6 +2,50 @@ using System;
 using UnityEngine;
 
 /// <summary>
+/// Values run 0..N-1; the second names of a value are the ones some callers read it under.
+/// </summary>
+public enum GamepadButton
+{
+    A,
+    B,
+    X,
+    Y,
+    LB,
+    LeftShoulder = LB,
+    RB,
+    RightShoulder = RB,
+    Back,
+    Start,
+    Pause = Start,
+    DPadUp,
+    DPadDown,
+    DPadLeft,
+    DPadRight,
+    LeftStick
+}
+
+public enum GamepadAnalog
+{
+    LeftStickHorizontal,
+    LeftStickX = LeftStickHorizontal,
+    LeftStickVertical,
+    LeftStickY = LeftStickVertical,
+    RightStickHorizontal,
+    RightStickX = RightStickHorizontal,
+    RightStickVertical,
+    RightStickY = RightStickVertical,
+    LTrigger,
+    RTrigger
+}
+
+public enum GamepadProfile
+{
+    Shield,
+    Xbox360,
+    Editor
+}
+
+/// <summary>
 /// Polls up to MAX_GAMEPADS joysticks once per frame into snapshots, and keeps the previous frame's
 /// snapshots so presses can be detected on the frame they happen.
 /// </summary>

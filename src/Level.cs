@@ -4,6 +4,25 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
+public enum LevelState
+{
+    Starting,
+    Started,
+    Pausing,
+    Paused,
+    Unpausing,
+    Stopping,
+    Stopped
+}
+
+public enum PlayerCauseOfDeath
+{
+    OutOfBounds,
+    Laser
+}
+
+public delegate void PlayerDeathHandler(PlayerCauseOfDeath causeOfDeath);
+
 /// <summary>
 /// Runs a single level.
 /// </summary>

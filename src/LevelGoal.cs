@@ -1,5 +1,7 @@
 using UnityEngine;
 
+public delegate void LevelGoalReachedHandler();
+
 /// <summary>
 /// Finish trigger that raises Reached when the living player's main collider enters it.
 /// </summary>

@@ -37,7 +37,7 @@ public class NoEscapeAchievement : MonoBehaviour {
     }
 
     private void AwFuckYeah () {
-        SocialManager.Instance.UnlockAchievement(AchievementID.Style);
+        SocialManager.Instance.UnlockAchievement(AchievementID.NoEscape);
         Destroy(this);
     }
 }

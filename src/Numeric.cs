@@ -17,6 +17,13 @@ public delegate string NumericValueFormatter(Numeric numeric, int value);
 /// <param name="valueString">The string to parse.</param>
 /// <returns>The parsed integer value.</returns>
 public delegate int NumericValueParser(Numeric numeric, string valueString);
+/// <summary>
+/// Defines the callback raised when a numeric's value is set.
+/// </summary>
+/// <param name="numeric">The numeric whose value was set.</param>
+/// <param name="value">The new value.</param>
+/// <param name="oldValue">The value before.</param>
+public delegate void NumericValueChangedHandler(Numeric numeric, int value, int oldValue);
 
 /// <summary>
 /// Represents an integer-driven display that can increment or decrement its value.

@@ -2,6 +2,14 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
+public enum PlayerLifeState
+{
+    Spawning,
+    Alive,
+    Despawning,
+    Dead
+}
+
 public class Player : MonoBehaviour
 {
     private const float _groundRayHeight = 0.2f;

@@ -1,6 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 
+public delegate void RiftCrossedHandler(Rift rift, RiftCrosser crosser, Dimension startDimension, Dimension targetDimension);
+
 /// <summary>
 /// A portal disk that renders the opposite dimension through its own camera and moves registered
 /// crossers across when they pass from front to back near its centre.

@@ -7,6 +7,23 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 
+public enum AchievementID
+{
+    SimpleAsBlackAndWhite,
+    ConfidenceBoost,
+    ShockingDevelopment,
+    FullGravityOfTheSituation,
+    LaserHairRemoval,
+    SpiderPigSpiderPig,
+    TerminalIllness,
+    Style,
+    NoEscape,
+    Monochromatized,
+    SeanBean,
+    Blank,
+    Perfect,
+}
+
 public delegate void GameProgressLoadedEventHandler(GameProgressData progress);
 
 public class SocialManager : MonoBehaviour

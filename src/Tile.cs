@@ -1,5 +1,28 @@
 using UnityEngine;
 
+/// <summary>
+/// The first value is the plain flat tile, the one the code calls a normal tile.
+/// </summary>
+public enum TileShape
+{
+    Normal,
+    SmallSlope,
+    LargeSlope,
+    HalfTwist,
+    FullTwist,
+    Booster,
+    LargeTurn,
+    Round
+}
+
+/// <summary>
+/// A surface that refines the ground point and normal the player finds on it.
+/// </summary>
+public interface IWalkableSurface
+{
+    void GetWalkingParameters(ref Vector3 point, ref Vector3 normal, ref bool walkable);
+}
+
 
 public class Tile : MonoBehaviour, IWalkableSurface
 {

@@ -4,6 +4,8 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.EventSystems
 {
+    public delegate void SensibleInputModuleScrollEventHandler(GameObject target, Vector2 direction);
+
     [AddComponentMenu("Event/Sensible Input Module")]
     public class SensibleInputModule : PointerInputModule
     {
