@@ -1,0 +1,7 @@
+/// <summary>The level scenes and the prefabs they load.</summary>
+public static class LevelScenes
+{
+    public static void Register()
+    {
+    }
+}
