@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -169,13 +170,19 @@ public class Host
         Player player = Player.Instance;
         if (player != null)
         {
-            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "player: {0}, {1}, at {2}, tile {3}", player.LifeState,
-                DimensionUtils.GetDimension(player), player.transform.position, player.CurrentTile != null ? player.CurrentTile.name : "none"));
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "player: {0}, {1}, at {2}, tile {3}, looking {4}, camera {5}", player.LifeState,
+                DimensionUtils.GetDimension(player), player.transform.position, player.CurrentTile != null ? player.CurrentTile.name : "none",
+                player.Eyes.forward, DimensionUtils.GetDimension(Camera.main)));
+        }
+        foreach (Rigidbody body in UnityEngine.Object.FindObjectsOfType<Rigidbody>().Where(b => b.GetComponent<Player>() == null))
+        {
+            sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "body: {0} at {1}, turned {2}", body.name, body.position, body.rotation.eulerAngles));
         }
         return sb.ToString();
     }
 
-    private static string Flat(string text) => text.Replace("\n", " ");
+    /// <summary>One line, without the rich-text tags a text may hold (the player sees them applied).</summary>
+    private static string Flat(string text) => Regex.Replace(text.Replace("\n", " "), "</?(b|i|size|color)(=[^>]*)?>", string.Empty);
 
     /// <summary>Visible texts in hierarchy order; a control's texts share one line with its state.</summary>
     private static void Describe(Transform t, StringBuilder sb)
@@ -184,6 +191,8 @@ public class Host
         if (!go.activeInHierarchy) return;
         CanvasGroup group = go.GetComponent<CanvasGroup>();
         if (group != null && group.alpha <= 0f) return;
+        // The level select's conveyer shows one chapter's grid; the others take no input and are slid out of view.
+        if (group != null && !group.interactable && t.parent != null && t.parent.GetComponent<ToggleGroup>() != null) return;
         Selectable control = go.GetComponent<Selectable>();
         if (control != null)
         {

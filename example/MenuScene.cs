@@ -39,8 +39,6 @@ public static class MenuScene
         root.With<CanvasScaler>(s => s.referenceResolution = new Vector2(1920f, 1080f));
         root.With<AudioSource>(a => a.clip = Build.Clip("select", 0.1f));
         root.With<Animator>();
-        root.With<EventSystem>();
-        root.With<SensibleInputModule>();
 
         GameObject background = Build.Ui("background", root.transform);
         background.With<CanvasGroup>();
@@ -64,6 +62,9 @@ public static class MenuScene
             m.CursorTransform = (RectTransform)cursor.transform;
             m.MenuSoftenIntensity = 0.8f;
         });
+        // After the menu, so a press that opens a dialog is not also read by the dialog that frame.
+        root.With<EventSystem>();
+        root.With<SensibleInputModule>();
 
         BuildHome(pages, menu);
         BuildPlay(pages, menu);
@@ -212,6 +213,7 @@ public static class MenuScene
             v.ResolutionNumeric = Numeric(buttons, "resolution", 0, 0);
             v.RefreshRateNumeric = Numeric(buttons, "refresh_rate", 0, 0);
             v.FullScreenToggle = Toggle(buttons, "full_screen");
+            v.FullScreenToggle.isOn = true;
         });
         page.InitialSelection = video.ResolutionNumeric.gameObject;
         video.ApplyButton = Button(buttons, "apply", video.ApplyChanges);
@@ -291,11 +293,11 @@ public static class MenuScene
     private static void BuildCredits(Transform pages, GameMenu menu)
     {
         Transform buttons = Page(pages, "credits", "options", out MenuPage page);
-        string[] rows = { "Design and code: the studio", "Music: the studio", "Art: the studio", "Thanks for playing" };
+        string[] rows = { "credits.design", "credits.music", "credits.art", "credits.thanks" };
         GameObject list = Build.Ui("list", page.transform);
         ((RectTransform)list.transform).sizeDelta = new Vector2(800f, 40f * rows.Length);
         list.With<VerticalLayoutGroup>();
-        foreach (string row in rows) Build.Text("row", list.transform, row);
+        foreach (string row in rows) Build.Label("row", list.transform, row);
         list.With<CreditsScroller>(c => c.Speed = 40f);
         page.InitialSelection = Button(buttons, "back", menu.GoBack).gameObject;
     }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -50,15 +52,21 @@ public sealed class GameRun : IDisposable
         if (_ownsFolder && Directory.Exists(DataFolder)) Directory.Delete(DataFolder, true);
     }
 
+    /// <summary>Each static field's value as its class initializer left it (a type initializer does not run twice).</summary>
+    private static readonly Dictionary<FieldInfo, object> FirstValues = new Dictionary<FieldInfo, object>();
+
     private static void ResetStatics()
     {
         foreach (Type type in typeof(Game).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition && !t.IsDefined(typeof(CompilerGeneratedAttribute))))
         {
+            RuntimeHelpers.RunClassConstructor(type.TypeHandle);
             foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
             {
-                if (!field.IsLiteral && !field.IsInitOnly) field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+                if (field.IsLiteral || field.IsInitOnly) continue;
+                if (!FirstValues.TryGetValue(field, out object value)) FirstValues[field] = value = field.GetValue(null);
+                // A list starts empty again rather than shared with the last run.
+                field.SetValue(null, value is IList ? Activator.CreateInstance(value.GetType()) : value);
             }
-            type.TypeInitializer?.Invoke(null, null);
         }
     }
 }
