@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 using static LevelPrefabs;
 
 /// <summary>
@@ -87,11 +86,13 @@ public static class LevelScenes
             d.HitSound = Build.Clip("laser_hit", 0.5f);
         });
 
-        // East: the terminal past the edge of tile_east, its wires turning twice to the flipper.
+        // East: the terminal past the edge of tile_east, its wires running on and turning twice to
+        // the flipper.
         Terminal terminal = AddTerminal(new Vector3(3.25f, 0.875f, 0f), Vector3.left);
-        AddWireRun(Layers.Positive, new Vector3(3.25f, 0.875f, 0f), new Vector3(4.25f, 0.875f, 0f), new Vector3(4.25f, 0.875f, 1f), new Vector3(5.25f, 0.875f, 1f));
-        AddFlipper(new Vector3(5.25f, 0.875f, 1f), Vector3.right);
-        AddBlock(new Vector3(6.25f, 0.875f, 1f));
+        AddWireRun(Layers.Positive, new Vector3(3.25f, 0.875f, 0f), new Vector3(4.25f, 0.875f, 0f), new Vector3(5.25f, 0.875f, 0f),
+            new Vector3(5.25f, 0.875f, 1f), new Vector3(6.25f, 0.875f, 1f));
+        AddFlipper(new Vector3(6.25f, 0.875f, 1f), Vector3.right);
+        AddBlock(new Vector3(7.25f, 0.875f, 1f));
         Piece("terminal_hint", Vector3.zero, Quaternion.identity).With<TerminalInstructions>(t => t.Terminal = terminal);
 
         // West: the booster launches 8 units over the gap onto the landing tiles.
