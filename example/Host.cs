@@ -31,6 +31,8 @@ public class Host
         _output = output;
         EngineHost.Reset(dataFolder);
         EngineHost.Log = output;
+        // The same random numbers on every run, so a run repeats.
+        UnityEngine.Random.InitState(1);
         EngineHost.SetLayerName(Layers.Positive, "Positive");
         EngineHost.SetLayerName(Layers.Negative, "Negative");
         EngineHost.SetLayerName(Layers.Dummies, "Dummies");

@@ -20,7 +20,7 @@ namespace UnityEngine
         public Matrix4x4 projectionMatrix = Matrix4x4.identity;
 
         /// <summary>The enabled camera tagged MainCamera on an active object.</summary>
-        public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
+        public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.tag == "MainCamera");
 
         public void ResetProjectionMatrix()
         {
@@ -55,17 +55,7 @@ namespace UnityEngine
         public bool enabled = true;
         public Material[] sharedMaterials = new Material[0];
 
-        public Material sharedMaterial
-        {
-            get { return sharedMaterials.FirstOrDefault(); }
-            set { sharedMaterials = new[] { value }; }
-        }
-
-        public Material material
-        {
-            get { return _material ?? (_material = new Material(sharedMaterial?.shader)); }
-            set { _material = value; }
-        }
+        public Material material => _material ?? (_material = new Material(null));
     }
 
     public sealed class MeshRenderer : Renderer { }
@@ -96,9 +86,7 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, object> _properties = new Dictionary<string, object>();
 
-        public Material(Shader shader) { this.shader = shader; }
-
-        public Shader shader { get; }
+        public Material(Shader shader) { }
 
         public void SetColor(string propertyName, Color value) => _properties[propertyName] = value;
         public void SetTexture(string propertyName, Texture value) => _properties[propertyName] = value;
@@ -152,7 +140,7 @@ namespace UnityEngine
 
     public sealed class Sprite : Object { }
 
-    public enum WrapMode { Default = 0, Once = 1, Loop = 2 }
+    public enum WrapMode { Once, Loop }
 
     /// <summary>A named length of animation with curves on the local rotation or position of transforms.</summary>
     public sealed class AnimationClip : Object
@@ -161,7 +149,6 @@ namespace UnityEngine
         internal readonly List<(string Path, string Property, AnimationCurve Curve)> Curves = new List<(string, string, AnimationCurve)>();
 
         public WrapMode wrapMode { get; set; }
-        public bool legacy { get; set; } = true;
 
         public float length
         {
@@ -314,9 +301,6 @@ namespace UnityEngine
         }
 
         public void SetBool(int id, bool value) => _parameters[id] = value;
-        public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
-        public bool GetBool(int id) => _parameters.TryGetValue(id, out object v) && (bool)v;
-        public bool GetBool(string name) => GetBool(StringToHash(name));
         public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex) => new AnimatorTransitionInfo();
     }
 

@@ -14,9 +14,6 @@ namespace UnityEngine
         /// <summary>Set when the game asks to quit.</summary>
         public static bool QuitRequested { get; internal set; }
 
-        /// <summary>Errors and exceptions logged since the last reset.</summary>
-        public static int ErrorCount { get; internal set; }
-
         /// <summary>Where the log and the achievements screen are written.</summary>
         public static TextWriter Log { get; set; } = Console.Out;
 
@@ -44,7 +41,6 @@ namespace UnityEngine
             PlayerPrefs.Reset();
             AudioListener.volume = 1f;
             QuitRequested = false;
-            ErrorCount = 0;
             PlayedClips.Clear();
         }
 

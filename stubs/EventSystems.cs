@@ -60,7 +60,7 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
 
-        public virtual bool IsActive() => isActiveAndEnabled;
+        internal bool IsActive() => isActiveAndEnabled;
     }
 
     public class EventSystem : UIBehaviour

@@ -99,8 +99,6 @@ namespace UnityEngine
             if (go != null) go.transform.root.gameObject._dontDestroyOnLoad = true;
         }
 
-        public static Object Instantiate(Object original) => Runtime.Instantiate(original, null, null);
-
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
             Runtime.Instantiate(original, position, rotation);
 
@@ -140,8 +138,6 @@ namespace UnityEngine
         public int layer;
         public string tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -180,8 +176,6 @@ namespace UnityEngine
             _activeSelf = value;
             Runtime.ActiveChanged(this, wasActive);
         }
-
-        public bool CompareTag(string t) => tag == t;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
@@ -241,7 +235,7 @@ namespace UnityEngine
             return default(T);
         }
 
-        public T[] GetComponentsInParent<T>()
+        internal T[] GetComponentsInParent<T>()
         {
             var found = new List<T>();
             for (Transform t = _transform; t != null; t = t._parent) found.AddRange(t._gameObject.GetComponents<T>());
@@ -285,20 +279,13 @@ namespace UnityEngine
             set { _gameObject.name = value; }
         }
 
-        public string tag
-        {
-            get { return _gameObject.tag; }
-            set { _gameObject.tag = value; }
-        }
-
-        public bool CompareTag(string t) => _gameObject.CompareTag(t);
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => _gameObject.GetComponent(type);
         public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
-        public T[] GetComponentsInParent<T>() => _gameObject.GetComponentsInParent<T>();
+        internal T[] GetComponentsInParent<T>() => _gameObject.GetComponentsInParent<T>();
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
             _gameObject.SendMessage(methodName, value, options);
         public void SendMessage(string methodName, SendMessageOptions options) => _gameObject.SendMessage(methodName, null, options);
@@ -323,7 +310,7 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled => _enabled && _gameObject.activeInHierarchy;
+        internal bool isActiveAndEnabled => _enabled && _gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -345,10 +332,7 @@ namespace UnityEngine
 
         public void StopCoroutine(string methodName) => Runtime.StopCoroutines(this, c => c.Name == methodName);
         public void StopCoroutine(Coroutine routine) => Runtime.StopCoroutines(this, c => c == routine);
-        public void StopCoroutine(IEnumerator routine) => Runtime.StopCoroutines(this, c => c.Routine == routine);
         public void StopAllCoroutines() => Runtime.StopCoroutines(this, c => true);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction { }

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Force }
 
     public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic }
 
@@ -20,7 +20,7 @@ namespace UnityEngine
         public bool isTrigger;
 
         /// <summary>The nearest body up the hierarchy, which moves this collider.</summary>
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
+        internal Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
@@ -92,16 +92,8 @@ namespace UnityEngine
         public void MovePosition(Vector3 position) => this.position = position;
         public void MoveRotation(Quaternion rotation) => this.rotation = rotation;
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            switch (mode)
-            {
-                case ForceMode.Force: _force += force; break;
-                case ForceMode.Acceleration: _force += force * mass; break;
-                case ForceMode.Impulse: velocity += force / mass; break;
-                default: velocity += force; break;
-            }
-        }
+        /// <summary>A force applied over the next fixed step.</summary>
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) => _force += force;
     }
 
     public struct RaycastHit
@@ -112,7 +104,6 @@ namespace UnityEngine
         public Collider collider;
 
         public Transform transform => collider.transform;
-        public Rigidbody rigidbody => collider.attachedRigidbody;
     }
 
     public struct ContactPoint
@@ -120,18 +111,12 @@ namespace UnityEngine
         public Vector3 point;
         /// <summary>Points from the other collider toward the one receiving the message.</summary>
         public Vector3 normal;
-        public Collider thisCollider;
-        public Collider otherCollider;
     }
 
     public class Collision
     {
         public Collider collider;
         public ContactPoint[] contacts;
-
-        public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
-        public Rigidbody rigidbody => collider.attachedRigidbody;
     }
 
     public static class Physics
@@ -365,8 +350,8 @@ namespace UnityEngine
 
         private static void SendCollision(string message, (Collider A, Collider B, Vector3 Normal, Vector3 Point) c)
         {
-            Send(c.A, message, new Collision { collider = c.B, contacts = new[] { new ContactPoint { point = c.Point, normal = c.Normal, thisCollider = c.A, otherCollider = c.B } } });
-            Send(c.B, message, new Collision { collider = c.A, contacts = new[] { new ContactPoint { point = c.Point, normal = -c.Normal, thisCollider = c.B, otherCollider = c.A } } });
+            Send(c.A, message, new Collision { collider = c.B, contacts = new[] { new ContactPoint { point = c.Point, normal = c.Normal } } });
+            Send(c.B, message, new Collision { collider = c.A, contacts = new[] { new ContactPoint { point = c.Point, normal = -c.Normal } } });
         }
 
         private static void SendTrigger(string message, Collider a, Collider b)

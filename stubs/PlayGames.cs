@@ -39,11 +39,10 @@ namespace GooglePlayGames.BasicApi
 {
     public enum UIStatus { Valid = 1 }
 
-    public enum DataSource { ReadCacheOrNetwork, ReadNetworkOnly }
+    public enum DataSource { ReadCacheOrNetwork }
 
     public class Achievement
     {
-        public string Id { get; set; }
         public int CurrentSteps { get; set; }
     }
 
@@ -65,7 +64,6 @@ namespace GooglePlayGames.BasicApi.SavedGame
 
     public interface ISavedGameMetadata
     {
-        string Filename { get; }
         TimeSpan TotalTimePlayed { get; }
     }
 
@@ -158,7 +156,7 @@ namespace GooglePlayGames
 
         public void ReadBinaryData(ISavedGameMetadata metadata, Action<SavedGameRequestStatus, byte[]> completedCallback)
         {
-            string file = SaveFile(metadata.Filename);
+            string file = SaveFile(((Metadata)metadata).Filename);
             completedCallback(SavedGameRequestStatus.Success, File.Exists(file) ? File.ReadAllBytes(file) : new byte[0]);
         }
 
@@ -166,10 +164,11 @@ namespace GooglePlayGames
             Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
         {
             Directory.CreateDirectory(Folder);
-            File.WriteAllBytes(SaveFile(metadata.Filename), updatedBinaryData);
+            string name = ((Metadata)metadata).Filename;
+            File.WriteAllBytes(SaveFile(name), updatedBinaryData);
             TimeSpan played = updateForMetadata.PlayedTime ?? metadata.TotalTimePlayed;
-            File.WriteAllText(TimeFile(metadata.Filename), played.TotalSeconds.ToString("R", CultureInfo.InvariantCulture));
-            callback(SavedGameRequestStatus.Success, new Metadata { Filename = metadata.Filename, TotalTimePlayed = played });
+            File.WriteAllText(TimeFile(name), played.TotalSeconds.ToString("R", CultureInfo.InvariantCulture));
+            callback(SavedGameRequestStatus.Success, new Metadata { Filename = name, TotalTimePlayed = played });
         }
 
         private static Dictionary<string, int> ReadSteps()
@@ -195,7 +194,7 @@ namespace GooglePlayGames
         }
 
         public Achievement GetAchievement(string achievementId) =>
-            new Achievement { Id = achievementId, CurrentSteps = ReadSteps().TryGetValue(achievementId, out int steps) ? steps : 0 };
+            new Achievement { CurrentSteps = ReadSteps().TryGetValue(achievementId, out int steps) ? steps : 0 };
 
         public void ShowAchievementsUI(Action<UIStatus> callback)
         {

@@ -19,7 +19,7 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static int frameCount { get; private set; }
+        internal static int frameCount { get; private set; }
         public static float deltaTime => InFixedStep ? fixedDeltaTime : _deltaTime;
 
         internal static void BeginFrame(float dt)
@@ -41,24 +41,24 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>The keys the game reads; joystick buttons count on from Joystick1Button0, 20 a pad.</summary>
     public enum KeyCode
     {
-        None = 0,
         Backspace = 8,
         Return = 13,
         Escape = 27,
         Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
         LeftBracket = 91,
         RightBracket = 93,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        A = 97,
+        D = 100,
+        S = 115,
+        U = 117,
+        W = 119,
         UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        Mouse0 = 323, Mouse1, Mouse2,
-        Joystick1Button0 = 350, Joystick1Button1, Joystick1Button2, Joystick1Button3, Joystick1Button4,
-        Joystick1Button5, Joystick1Button6, Joystick1Button7, Joystick1Button8, Joystick1Button9,
-        Joystick1Button10, Joystick1Button11, Joystick1Button12, Joystick1Button13, Joystick1Button14,
-        Joystick1Button15, Joystick1Button16, Joystick1Button17, Joystick1Button18, Joystick1Button19,
+        F6 = 287,
+        Mouse0 = 323, Mouse1,
+        Joystick1Button0 = 350,
     }
 
     /// <summary>Keys, joystick buttons and named axes as the host set them for the current frame.</summary>
@@ -95,16 +95,16 @@ namespace UnityEngine
         public static string[] GetJoystickNames() => (string[])JoystickNames.Clone();
     }
 
-    public enum RuntimePlatform { LinuxPlayer, OSXPlayer, WindowsPlayer }
+    public enum RuntimePlatform { LinuxPlayer, OSXPlayer }
 
-    public enum SystemLanguage { English, French, German, Spanish, Unknown }
+    public enum SystemLanguage { English }
 
     public static class Application
     {
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static string dataPath => AppContext.BaseDirectory;
-        public static string persistentDataPath { get; internal set; } = Path.Combine(Path.GetTempPath(), "game-data");
+        internal static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "game-data");
         public static string loadedLevelName => Runtime.LoadedLevelName;
 
         /// <summary>Loads at the end of the frame: everything not kept is destroyed, then the level is built.</summary>
@@ -149,7 +149,6 @@ namespace UnityEngine
         public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static int refreshRate { get; private set; } = 60;
         public static bool fullScreen { get; set; } = true;
 
         public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate = 0)
@@ -157,7 +156,6 @@ namespace UnityEngine
             Screen.width = width;
             Screen.height = height;
             fullScreen = fullscreen;
-            refreshRate = preferredRefreshRate;
         }
 
         internal static void Reset() => SetResolution(1920, 1080, true, 60);
@@ -168,7 +166,6 @@ namespace UnityEngine
     public static class Cursor
     {
         public static CursorLockMode lockState { get; set; }
-        public static bool visible { get; set; } = true;
     }
 
     public static class QualitySettings
@@ -183,20 +180,12 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => EngineHost.Write(Convert.ToString(message, CultureInfo.InvariantCulture));
+        internal static void Log(object message) => EngineHost.Write(Convert.ToString(message, CultureInfo.InvariantCulture));
         public static void LogWarning(object message) => EngineHost.Write("Warning: " + message);
 
-        public static void LogError(object message)
-        {
-            EngineHost.ErrorCount++;
-            EngineHost.Write("Error: " + message);
-        }
+        internal static void LogError(object message) => EngineHost.Write("Error: " + message);
 
-        public static void LogException(Exception exception)
-        {
-            EngineHost.ErrorCount++;
-            EngineHost.Write("Exception: " + exception);
-        }
+        internal static void LogException(Exception exception) => EngineHost.Write("Exception: " + exception);
     }
 
     public static class Gizmos

@@ -70,7 +70,7 @@ namespace UnityEngine
             set { rotation = Quaternion.Euler(value); }
         }
 
-        public Vector3 lossyScale
+        internal Vector3 lossyScale
         {
             get
             {
@@ -134,20 +134,13 @@ namespace UnityEngine
 
         public Transform GetChild(int index) => _children[index];
 
-        public int GetSiblingIndex() => _parent == null ? 0 : _parent._children.IndexOf(this);
+        internal int GetSiblingIndex() => _parent == null ? 0 : _parent._children.IndexOf(this);
 
         public void SetAsLastSibling()
         {
             if (_parent == null) return;
             _parent._children.Remove(this);
             _parent._children.Add(this);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            if (_parent == null) return;
-            _parent._children.Remove(this);
-            _parent._children.Insert(0, this);
         }
 
         /// <summary>Finds a descendant by a slash-separated path of names, or null.</summary>
@@ -189,46 +182,10 @@ namespace UnityEngine
 
     public sealed class RectTransform : Transform
     {
-        public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 anchoredPosition;
         public Vector2 sizeDelta = new Vector2(100f, 100f);
-        public Vector2 pivot = new Vector2(0.5f, 0.5f);
 
-        public Vector2 offsetMin
-        {
-            get { return anchoredPosition - Vector2.Scale(sizeDelta, pivot); }
-            set
-            {
-                Vector2 offsetMax = this.offsetMax;
-                sizeDelta = offsetMax - value;
-                anchoredPosition = value + Vector2.Scale(sizeDelta, pivot);
-            }
-        }
-
-        public Vector2 offsetMax
-        {
-            get { return anchoredPosition + Vector2.Scale(sizeDelta, new Vector2(1f, 1f) - pivot); }
-            set
-            {
-                Vector2 offsetMin = this.offsetMin;
-                sizeDelta = value - offsetMin;
-                anchoredPosition = offsetMin + Vector2.Scale(sizeDelta, pivot);
-            }
-        }
-
-        /// <summary>The size: sizeDelta plus the share of the parent's size between the anchors.</summary>
-        public Rect rect
-        {
-            get
-            {
-                Vector2 parentSize = _parent is RectTransform p
-                    ? new Vector2(p.rect.width, p.rect.height)
-                    : new Vector2(Screen.width, Screen.height);
-                float width = sizeDelta.x + parentSize.x * (anchorMax.x - anchorMin.x);
-                float height = sizeDelta.y + parentSize.y * (anchorMax.y - anchorMin.y);
-                return new Rect(-pivot.x * width, -pivot.y * height, width, height);
-            }
-        }
+        /// <summary>The size, centred on the pivot.</summary>
+        public Rect rect => new Rect(-sizeDelta.x / 2f, -sizeDelta.y / 2f, sizeDelta.x, sizeDelta.y);
     }
 }

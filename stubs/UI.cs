@@ -130,7 +130,7 @@ namespace UnityEngine.UI
         public void OnSubmit(BaseEventData eventData)
         {
             if (!IsActive() || !IsInteractable()) return;
-            if (_isOn && _group != null && !_group.allowSwitchOff) return;
+            if (_isOn && _group != null) return;
             isOn = !isOn;
         }
     }
@@ -138,8 +138,6 @@ namespace UnityEngine.UI
     public class ToggleGroup : UIBehaviour
     {
         internal readonly List<Toggle> Toggles = new List<Toggle>();
-
-        public bool allowSwitchOff;
 
         internal void NotifyToggleOn(Toggle toggle)
         {
