@@ -166,20 +166,6 @@ public class LevelJobTests
     }
 
     [Fact]
-    public void Job18_VodkaOnThePauseMenusGameplayPageSlowsTheMusicAndSmoothsTheLook()
-    {
-        using (var run = new GameRun("crossroads"))
-        {
-            string page = run.Run(Moves.Started + Moves.Pause + Moves.GameplayPage + "press DPadDown\npress DPadDown\npress DPadDown\npress DPadDown\nscreen");
-            Assert.Matches("\n> (o_o|>_<)\\?\n", page);
-            run.Run("press A\nwait 0.5\npress B\nwait 0.5\npress B\nwait 0.5\npress DPadUp\npress A\nwait 2.5");
-            Assert.True(Controls.IsDrunk);
-            Assert.Equal(0.8f, MusicManager.Instance.PositiveSource.pitch);
-            Assert.Contains("looking (0.26, 0.00, 0.97)", run.Run("stick right 1 0 0.2\nscreen"));
-        }
-    }
-
-    [Fact]
     public void Job19_FinishingShowsTheSummaryAndLeadsOnToTheNewChapterAndTheEndOfTheGame()
     {
         using (var run = new GameRun("crossroads"))

@@ -158,6 +158,9 @@ public class MenuJobTests
             Assert.True(Camera.main.GetComponent<AudioLowPassFilter>().enabled);
             Assert.Equal(MusicManager.Instance.DrunkPitch, MusicManager.Instance.PositiveSource.pitch);
             Assert.Contains("drunk", EngineHost.PlayedClips);
+            // Back in the level, the look is smoothed: a fifth of a second of full turn gives 15 degrees, 45 sober.
+            first.Run("press B\nwait 0.5\npress B\nwait 0.5\npress DPadUp\npress A\nwait 2.5");
+            Assert.Contains("looking (0.26, 0.00, 0.97)", first.Run("stick right 1 0 0.2\nscreen"));
             using (var again = GameRun.AtHome(first.DataFolder))
             {
                 string kept = again.Run(Pad.Options(Pad.Gameplay) + "screen");
