@@ -133,7 +133,6 @@ namespace UnityEngine
         internal bool _isAsset;
         internal bool _pendingActivation;
         internal bool _dontDestroyOnLoad;
-        internal string _scene;
 
         public int layer;
         public string tag = "Untagged";

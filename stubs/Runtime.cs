@@ -546,7 +546,7 @@ namespace UnityEngine
                 bool engine = IsEngineType(t);
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized) continue;
+                    if (f.IsDefined(typeof(NonSerializedAttribute))) continue;
                     if (!engine && !((f.IsPublic || f.IsDefined(typeof(SerializeField))) && IsSerializable(f.FieldType))) continue;
                     if (engine && typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     f.SetValue(to, CloneValue(f.GetValue(from), map));
