@@ -15,7 +15,7 @@ using UnityEngine.UI;
 /// </summary>
 public class Host
 {
-    /// <summary>A name with none of the markers of the other profile, so the Shield layout is used.</summary>
+    /// <summary>A name with none of the markers the game looks for, so it picks its default profile.</summary>
     public const string GamepadName = "Wireless Gamepad";
 
     private static readonly Dictionary<string, int> ButtonIndices = new Dictionary<string, int>
