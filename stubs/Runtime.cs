@@ -213,12 +213,6 @@ namespace UnityEngine
             if (method != null) Invoke(b, method, null);
         }
 
-        internal static void Call(Behaviour b, string name, object arg)
-        {
-            MethodInfo method = FindMethods(b.GetType(), name).FirstOrDefault(m => m.GetParameters().Length == 1);
-            if (method != null) Invoke(b, method, new[] { arg });
-        }
-
         /// <summary>Prefers the method taking the value; falls back to one without parameters.</summary>
         internal static bool InvokeMessage(Component c, string name, object value)
         {
