@@ -54,6 +54,16 @@ public class AdvancedVideoPage : MonoBehaviour
         Reflect();
     }
 
+    private void OnPageHidden()
+    {
+        // The handlers and listeners added on show go on hide, so each show adds them once.
+        ColorSchemeNumeric.ValueChanged -= OnColorSchemeChanged;
+        FieldOfViewNumeric.ValueChanged -= OnFieldOfViewChanged;
+        SoftenToggle.onValueChanged.RemoveAllListeners();
+        VignetteToggle.onValueChanged.RemoveAllListeners();
+        BlurEdgesToggle.onValueChanged.RemoveAllListeners();
+    }
+
     private void Reflect()
     {
         SoftenToggle.isOn = Game.Instance.Config.Video.Advanced.Soften;

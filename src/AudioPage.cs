@@ -19,6 +19,13 @@ public class AudioPage : MonoBehaviour
         Reflect();
     }
 
+    private void OnPageHidden()
+    {
+        // The handlers added on show go on hide, so each show adds them once.
+        MasterVolumeNumeric.ValueChanged -= OnMasterVolumeChanged;
+        MusicVolumeNumeric.ValueChanged -= OnMusicVolumeChanged;
+    }
+
     private void Reflect()
     {
         // Volume from 0 to 1 is shown in fifths on a 0–5 control. 0.6 shows as 3, and truncation

@@ -24,6 +24,13 @@ public class ControlsPage : MonoBehaviour
         Reflect();
     }
 
+    private void OnPageHidden()
+    {
+        // The handler and listener added on show go on hide, so each show adds them once.
+        LookSensitivityNumeric.ValueChanged -= OnLookSensitivityChanged;
+        InvertLookYToggle.onValueChanged.RemoveAllListeners();
+    }
+
     private void Reflect()
     {
         GameControlsConfig config = Game.Instance.Config.Controls;

@@ -489,6 +489,10 @@ public class GameMenu : MonoBehaviour
 	{
 		string message = Localizer.GetString("message." + messageId);
 		_dialogOkAction = okAction;
+		// An earlier yes/no dialog's actions and countdown do not carry over.
+		_dialogYesAction = null;
+		_dialogNoAction = null;
+		_dialogTimeLimit = 0;
 		_dialogTimeLeft = _dialogTimeLimit;
 		_dialogMessageId = messageId;
 		_isDialogImmersive = isImmersive;
@@ -817,10 +821,12 @@ public class GameMenu : MonoBehaviour
 				}
 				if (_dialogTimeLimit != 0)
 				{
-					// Once time runs out the dialog is canceled, which runs the no action.
+					// Once time runs out the dialog is canceled, which runs the no action. The
+					// countdown ends there, so it cancels once.
 					if (_dialogTimeLeft <= 0)
 					{
 						CancelDialog();
+						_dialogTimeLimit = 0;
 					}
 					// The display rounds up, so 2.3 s left shows "3".
 					_dialogCountdownText.text = Mathf.CeilToInt(_dialogTimeLeft).ToString();

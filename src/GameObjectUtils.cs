@@ -22,7 +22,7 @@ public static class GameObjectUtils
 		if (snapRotation)
 		{
 			// Snap rotation.
-			t.rotation = Quaternion.Euler((t.rotation.eulerAngles / 90f).GetIntegerCopy() * 90f);
+			t.localRotation = Quaternion.Euler((t.localRotation.eulerAngles / 90f).GetIntegerCopy() * 90f);
 		}
 	}
 }

@@ -74,6 +74,12 @@ public class GameplayPage : MonoBehaviour
     private void OnPageHidden()
     {
         StopBlinking();
+
+        // The listeners added on show go on hide, so each show adds them once.
+        HeadBobbingToggle.onValueChanged.RemoveAllListeners();
+        AutoJumpToggle.onValueChanged.RemoveAllListeners();
+        ShowActionsToggle.onValueChanged.RemoveAllListeners();
+        SpeedrunnerToggle.onValueChanged.RemoveAllListeners();
     }
 
     private void Blink()

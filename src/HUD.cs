@@ -273,7 +273,9 @@ public class HUD : MonoBehaviour
             HideGoalMarker();
         }
 
-        if (GoalMarker.gameObject.activeSelf)
+        // Within its display window, a marker hidden while the goal was behind the camera comes
+        // back.
+        if (GoalMarker.gameObject.activeSelf || (newTime >= GoalMarkerDelay && newTime < GoalMarkerDelay + GoalMarkerDuration))
         {
             Transform goalTransform = LevelGoal.Instance.transform;
             // A positive dot means the goal is in front of the UI camera. A point behind it would
@@ -281,6 +283,7 @@ public class HUD : MonoBehaviour
             bool isVisible = Vector3.Dot(goalTransform.position - _uiCamera.transform.position, _uiCamera.transform.forward) > 0f;
             if (isVisible)
             {
+                GoalMarker.gameObject.SetActive(true);
                 Vector3 onScreen3 = goalTransform.position + goalTransform.up * LevelGoal.Instance.MarkerHeight;
                 Vector2 onScreen2 = Vector2.zero;
                 // World to screen uses the main camera, and screen to canvas space uses the UI

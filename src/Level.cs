@@ -396,9 +396,10 @@ public class Level : MonoBehaviour
     {
         _state = LevelState.Starting;
         
-        // Keep track of the speedrunner timer.
+        // Keep track of the speedrunner timer. A run from the first level starts from zero.
         if (_levelIndex == 0 && _gameplayConfig.Speedrunner) {
             _expectedSpeedrunLevelIndex = 0;
+            _speedrunTime = 0;
         }
         
         // Reset time scale.

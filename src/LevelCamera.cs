@@ -183,8 +183,8 @@ public class LevelCamera : MonoBehaviour
                         // is falling off the level, we want to take it nice and slow.
 
                         float fieldOfViewShrinkStrength = (player.LifeState == PlayerLifeState.Alive)
-                            ? ((Level.Instance.State == LevelState.Starting) ? SpawnFieldOfViewShrinkStrength : DeadFieldOfViewShrinkStrength)
-                            : BoostFieldOfViewShrinkStrength;
+                            ? ((Level.Instance.State == LevelState.Starting) ? SpawnFieldOfViewShrinkStrength : BoostFieldOfViewShrinkStrength)
+                            : DeadFieldOfViewShrinkStrength;
 
                         _camera.fieldOfView = Mathf.Lerp(_camera.fieldOfView, _neutralFieldOfView,
                             Time.deltaTime * fieldOfViewShrinkStrength);

@@ -146,7 +146,7 @@ public class Localizer
             // part is not a number.
             int index = int.Parse(parts[parts.Length - 1], CultureInfo.InvariantCulture);
 
-            return "Button " + (index + 1);
+            return (parts[parts.Length - 2] == "axis" ? "Axis " : "Button ") + (index + 1);
         }
         else
         {

@@ -92,6 +92,12 @@ public class MusicManager : MonoBehaviour
             // Only the first instance becomes the singleton.
             _instance = this;
         }
+        else
+        {
+            // A scene loaded again brings its own copy, which goes at once.
+            Destroy(gameObject);
+            return;
+        }
 
         // Don't destroy between scenes.
         DontDestroyOnLoad(this);

@@ -515,7 +515,7 @@ public class Player : MonoBehaviour
                     Tile prevTile = _currentTile;
 
                     if (shouldAdjustGroundInfo && tile.enabled &&
-                        Vector3.Dot(_groundNormal, groundColliderTransform.up) < MaxGroundSlope)
+                        Vector3.Angle(_groundNormal, groundColliderTransform.up) < MaxGroundSlope)
                     {
                         _currentTile = tile;
                     }

@@ -46,8 +46,12 @@ public class Rift : MonoBehaviour
 
 	private void OnDestroy()
 	{
+		// The camera's object under the main camera and its render target go with the rift.
 		if (_riftCamera != null)
-			Destroy(_riftCamera);
+		{
+			Destroy(_riftCamera.targetTexture);
+			Destroy(_riftCamera.gameObject);
+		}
 	}
 
 	private void Start()

@@ -138,7 +138,16 @@ public class SocialManager : MonoBehaviour
         _dirtyAchievements.Remove(achv);
 
         // SetStepsAtLeast never lowers remote progress, so a local value that has dropped will not
-        // reduce the server's value.
+        // reduce the server's value. A standard achievement (one step) takes no steps and is
+        // unlocked instead.
+        if (achv.MaxSteps == 1)
+        {
+            _playPlatform.UnlockAchievement(
+                achv.AndroidID,
+                (bool success) => { OnAchievementChangePushed(achv, success); });
+            return;
+        }
+
         _playPlatform.SetStepsAtLeast(
             achv.AndroidID,
             achv.Steps,
@@ -167,10 +176,10 @@ public class SocialManager : MonoBehaviour
             // Sync achievements.
             foreach (var achv in this._achievements)
             {
-                // Local steps are overwritten with remote values on every successful sign-in,
-                // including unsaved local changes.
+                // Local steps take the remote values on every successful sign-in, unless progress
+                // made before it, still waiting to be pushed, is higher.
                 Achievement playAchv = _playPlatform.GetAchievement(achv.AndroidID);
-                achv.Steps = playAchv.CurrentSteps;
+                achv.Steps = Mathf.Max(achv.Steps, playAchv.CurrentSteps);
             }
         }
         else

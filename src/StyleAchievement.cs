@@ -13,6 +13,12 @@ public class StyleAchievement : MonoBehaviour {
         Level.Instance.PlayerDied += OnPlayerDied;
     }
 
+    private void OnDestroy () {
+        if (Level.Instance != null) {
+            Level.Instance.PlayerDied -= OnPlayerDied;
+        }
+    }
+
     private void OnPlayerDied (PlayerCauseOfDeath causeOfDeath) {
         _died = true;
         _diedByLaser = (causeOfDeath == PlayerCauseOfDeath.Laser);

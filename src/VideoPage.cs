@@ -143,7 +143,7 @@ public class VideoPage : MonoBehaviour
     private void OnPageShown()
     {
         // This snapshot is the baseline for reverting when the page is hidden or the changes are
-        // rejected.
+        // rejected, until a change is kept.
         _oldResolution = Game.Instance.Config.Video.Resolution;
         _oldFullScreen = Game.Instance.Config.Video.FullScreen;
         Reflect();
@@ -158,7 +158,7 @@ public class VideoPage : MonoBehaviour
         if (_isDirty)
         {
             // Config fields left unconfirmed when leaving the page go back to the snapshot taken
-            // on show.
+            // on show or at the last kept change.
             Game.Instance.Config.Video.Resolution = _oldResolution;
             Game.Instance.Config.Video.FullScreen = _oldFullScreen;
             _isDirty = false;
@@ -176,7 +176,8 @@ public class VideoPage : MonoBehaviour
     {
         // The resolution strings are "W x H", so splitting on " x " gives the width and height.
         var parts = _resolutionStrings[value].Split(new[] { " x " }, StringSplitOptions.RemoveEmptyEntries);
-        Game.Instance.Config.Video.Resolution = new Resolution { width = int.Parse(parts[0], CultureInfo.InvariantCulture), height = int.Parse(parts[1], CultureInfo.InvariantCulture) };
+        // The chosen refresh rate stays with the new size.
+        Game.Instance.Config.Video.Resolution = new Resolution { width = int.Parse(parts[0], CultureInfo.InvariantCulture), height = int.Parse(parts[1], CultureInfo.InvariantCulture), refreshRate = Game.Instance.Config.Video.Resolution.refreshRate };
         _isDirty = true;
         ApplyButton.interactable = _isDirty;
     }
@@ -211,8 +212,10 @@ public class VideoPage : MonoBehaviour
     private void KeepChanges()
     {
         // The config is only saved once the user keeps the changes. Until then the page stays
-        // dirty, so hiding it reverts them.
+        // dirty, so hiding it reverts them. Kept changes become the baseline for later reverts.
         Game.Instance.Config.Save();
+        _oldResolution = Game.Instance.Config.Video.Resolution;
+        _oldFullScreen = Game.Instance.Config.Video.FullScreen;
         _isDirty = false;
         ApplyButton.interactable = _isDirty;
     }

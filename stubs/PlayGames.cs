@@ -193,6 +193,9 @@ namespace GooglePlayGames
             callback(true);
         }
 
+        /// <summary>Unlocks a standard achievement: kept as its one step.</summary>
+        public void UnlockAchievement(string achievementId, Action<bool> callback) => SetStepsAtLeast(achievementId, 1, callback);
+
         public Achievement GetAchievement(string achievementId) =>
             new Achievement { CurrentSteps = ReadSteps().TryGetValue(achievementId, out int steps) ? steps : 0 };
 

@@ -32,6 +32,7 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction<T0> call) => _listeners.Add(call);
         public void RemoveListener(UnityAction<T0> call) => _listeners.Remove(call);
+        public void RemoveAllListeners() => _listeners.Clear();
 
         public void Invoke(T0 arg0)
         {

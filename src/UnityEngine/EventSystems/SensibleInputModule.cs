@@ -159,12 +159,12 @@ namespace UnityEngine.EventSystems
             _navVector.y = -GamepadManager.Instance.GetAnalog(GamepadAnalog.LeftStickY)
                 + (GamepadManager.Instance.IsButtonDown(GamepadButton.DPadUp) ? 1 : 0)
                 - (GamepadManager.Instance.IsButtonDown(GamepadButton.DPadDown) ? 1 : 0);
-            // Normalizing makes diagonal or summed input unit length, so the threshold test is
-            // done on direction only. A zero vector stays zero and counts as untilted.
-            _navVector.Normalize();
-
+            // The threshold test takes the tilt itself, so a slight touch or drift does not
+            // navigate. Normalizing after it makes diagonal or summed input unit length for the
+            // move. A zero vector stays zero and counts as untilted.
             float navAbsX = Mathf.Abs(_navVector.x);
             float navAbsY = Mathf.Abs(_navVector.y);
+            _navVector.Normalize();
             bool isXTilted = navAbsX >= NAV_TILT_THRESHOLD;
             bool isYTilted = navAbsY >= NAV_TILT_THRESHOLD;
             bool isNavTilted = isXTilted || isYTilted;
