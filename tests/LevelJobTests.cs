@@ -162,6 +162,8 @@ public class LevelJobTests
             Assert.Contains("statistics: time 0.", run.Run("press A\nwait 3\nscreen"));
             Assert.Contains("dialog: Quit this level?", run.Run(Moves.Pause + "press DPadDown\npress DPadDown\npress DPadDown\npress A\nwait 0.5\nscreen"));
             Assert.Contains("scenes: menu\npage: play\n", run.Run("press A\nwait 3\nscreen"));
+            // The gate's rift camera went with the level.
+            Assert.Null(Camera.main.transform.FindChild("rift_camera"));
         }
     }
 
@@ -219,11 +221,14 @@ public class LevelJobTests
         {
             Assert.Contains("> [x] Speedrunner\n", run.Run(Moves.GameplayPage + "press DPadDown\npress DPadDown\npress DPadDown\npress A\nwait 0.3\nscreen"));
             string first = run.Run("press B\nwait 0.5\npress B\nwait 0.5\npress DPadUp\npress A\nwait 1\npress A\nwait 5\n" + Moves.ClimbTutorial + "screen");
-            float tutorial = Level.Instance.Statistics.PlayTime;
             Assert.Contains("  Speedrun Time\n  00:02.", first);
+            // Retrying the first level starts the run again from zero.
+            run.Run("press DPadDown\npress A\nwait 0.5\npress A\nwait 5\n" + Moves.ClimbTutorial);
+            float tutorial = Level.Instance.Statistics.PlayTime;
+            Assert.Equal(tutorial, Level.SpeedrunTime, 3);
             run.Run("press A\nwait 5\n" + Moves.JumpToCrossroadsGoal);
             Assert.Equal(tutorial + Level.Instance.Statistics.PlayTime, Level.SpeedrunTime, 3);
-            Assert.Contains("  Speedrun Time\n  00:03.", run.Run("screen"));
+            Assert.Contains("  Speedrun Time\n  00:05.", run.Run("screen"));
         }
     }
 

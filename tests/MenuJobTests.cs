@@ -17,6 +17,22 @@ public static class Pad
     public const int Audio = 0, Video = 1, AdvancedVideo = 2, Controls = 3, Gameplay = 4, Language = 5, Credits = 6;
 }
 
+/// <summary>Counts the settings broadcasts that reach its object.</summary>
+public class ConfigAppliedCounter : MonoBehaviour
+{
+    public int Count;
+    private void OnAudioConfigApplied() => Count++;
+    private void OnAdvancedVideoConfigApplied() => Count++;
+    private void OnGameplayConfigApplied() => Count++;
+
+    /// <summary>Shows the options page at that row twice, then counts from there.</summary>
+    public static ConfigAppliedCounter AfterSecondShow(GameRun run, int row)
+    {
+        run.Run(Pad.Options(row) + "press B\nwait 0.5\npress A\nwait 0.5");
+        return new GameObject("counter").AddComponent<ConfigAppliedCounter>();
+    }
+}
+
 /// <summary>Jobs 1 to 10, each run from the start on the commands a player would give.</summary>
 public class MenuJobTests
 {
@@ -42,6 +58,8 @@ public class MenuJobTests
         using (var run = GameRun.AtHome())
         {
             Assert.Contains("page: options\n  Options\n> Audio", run.Run("press DPadDown\npress A\nwait 1\nscreen"));
+            // A stick tilted less than the threshold does not move the selection.
+            Assert.Contains("page: options\n  Options\n> Audio", run.Run("stick left 0 -0.25 1\nscreen"));
             Assert.Contains("page: home\n  Main Menu\n  Play\n> Options", run.Run("press B\nwait 1\nscreen"));
             Assert.Contains("Opening URL: http://www.studio.example", run.Run(Pad.Down(3) + "press A\nwait 0.5"));
             Assert.Contains("dialog: Exit the game?", run.Run("press DPadDown\npress A\nwait 1\nscreen"));
@@ -74,7 +92,9 @@ public class MenuJobTests
     {
         using (var first = GameRun.AtHome())
         {
-            first.Run(Pad.Options(Pad.Audio) + "press DPadLeft\npress DPadLeft\npress DPadDown\npress DPadLeft\nwait 0.5");
+            ConfigAppliedCounter applied = ConfigAppliedCounter.AfterSecondShow(first, Pad.Audio);
+            first.Run("press DPadLeft\npress DPadLeft\npress DPadDown\npress DPadLeft\nwait 0.5");
+            Assert.Equal(3, applied.Count);
             Assert.Equal(0.6f, AudioListener.volume, 3);
             Assert.Equal(0.4f, MusicManager.Instance.NeutralSource.volume, 3);
             using (var again = GameRun.AtHome(first.DataFolder))
@@ -114,7 +134,9 @@ public class MenuJobTests
     {
         using (var first = GameRun.AtHome())
         {
-            first.Run(Pad.Options(Pad.AdvancedVideo) + "press A\npress DPadDown\npress A\npress DPadDown\npress A\npress DPadDown\npress DPadRight\npress DPadDown\npress DPadRight\nwait 0.5");
+            ConfigAppliedCounter applied = ConfigAppliedCounter.AfterSecondShow(first, Pad.AdvancedVideo);
+            first.Run("press A\npress DPadDown\npress A\npress DPadDown\npress A\npress DPadDown\npress DPadRight\npress DPadDown\npress DPadRight\nwait 0.5");
+            Assert.Equal(5, applied.Count);
             Assert.Equal(1f, GameMenu.Instance.Vignette.GetComponent<CanvasGroup>().alpha);
             using (var again = GameRun.AtHome(first.DataFolder))
             {
@@ -163,9 +185,12 @@ public class MenuJobTests
             Assert.Contains("looking (0.26, 0.00, 0.97)", first.Run("stick right 1 0 0.2\nscreen"));
             using (var again = GameRun.AtHome(first.DataFolder))
             {
-                string kept = again.Run(Pad.Options(Pad.Gameplay) + "screen");
+                ConfigAppliedCounter applied = ConfigAppliedCounter.AfterSecondShow(again, Pad.Gameplay);
+                string kept = again.Run("screen");
                 Assert.Contains("> [ ] Head Bobbing\n  [x] Auto-Jump\n  [x] Show Actions\n  [x] Speedrunner\n  Restore Defaults", kept);
                 Assert.Contains("  [x] Head Bobbing\n  [ ] Auto-Jump\n  [ ] Show Actions\n  [ ] Speedrunner\n> Restore Defaults", again.Run(Pad.Down(4) + "press A\nwait 0.5\nscreen"));
+                // Restoring applies once, then once for each toggle it turns.
+                Assert.Equal(5, applied.Count);
                 Assert.True(Game.Instance.Config.Gameplay.HeadBobbing);
             }
         }

@@ -57,6 +57,34 @@ public class MenuRuleTests
     }
 
     [Fact]
+    public void VideoPage_AKeptModeKeepsItsRefreshRateAndIsWhatALaterNoRevertsTo()
+    {
+        using (var run = GameRun.AtHome())
+        {
+            run.Run(Pad.Options(Pad.Video) + "press DPadDown\npress DPadRight\npress DPadUp\npress DPadLeft\n" + Pad.Down(3) + "press A\nwait 1\npress A\nwait 1");
+            Assert.Equal(144, Game.Instance.Config.Video.Resolution.refreshRate);
+            string screen = run.Run(Pad.Press("DPadUp", 3) + "press DPadLeft\n" + Pad.Down(3) + "press A\nwait 1\npress B\nwait 1\nscreen");
+            Assert.Contains("  Resolution  1600 x 900\n  Refresh Rate  144\n", screen);
+            Assert.Equal(1600, Screen.width);
+        }
+    }
+
+    [Fact]
+    public void Dialog_AnOKDialogTakesNoCountdownOrActionFromTheDialogBefore()
+    {
+        using (var run = GameRun.AtHome())
+        {
+            run.Run(Pad.Options(Pad.Video) + "press DPadLeft\n" + Pad.Down(3) + "press A\nwait 1\npress B\nwait 1");
+            GameMenu.Instance.ShowOKDialog("new_chapter");
+            Assert.Contains("dialog: A new chapter is open!", run.Run("wait 11\nscreen"));
+            run.Run("press A\nwait 1\npress B\nwait 1\npress B\nwait 1\n" + Pad.Down(5) + "press A\nwait 1\npress B\nwait 1");
+            GameMenu.Instance.ShowOKDialog("new_chapter");
+            run.Run("wait 1\npress A\nwait 1");
+            Assert.False(run.Host.Stopped);
+        }
+    }
+
+    [Fact]
     public void Splash_OnlyTheSkipKeysEndASplashEarly()
     {
         using (var run = new GameRun())
