@@ -165,6 +165,7 @@ namespace UnityEngine.EventSystems
             float navAbsX = Mathf.Abs(_navVector.x);
             float navAbsY = Mathf.Abs(_navVector.y);
             _navVector.Normalize();
+
             bool isXTilted = navAbsX >= NAV_TILT_THRESHOLD;
             bool isYTilted = navAbsY >= NAV_TILT_THRESHOLD;
             bool isNavTilted = isXTilted || isYTilted;
