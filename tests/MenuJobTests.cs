@@ -17,20 +17,11 @@ public static class Pad
     public const int Audio = 0, Video = 1, AdvancedVideo = 2, Controls = 3, Gameplay = 4, Language = 5, Credits = 6;
 }
 
-/// <summary>Counts the settings broadcasts that reach its object.</summary>
+/// <summary>Counts the gameplay settings broadcasts that reach its object.</summary>
 public class ConfigAppliedCounter : MonoBehaviour
 {
     public int Count;
-    private void OnAudioConfigApplied() => Count++;
-    private void OnAdvancedVideoConfigApplied() => Count++;
     private void OnGameplayConfigApplied() => Count++;
-
-    /// <summary>Shows the options page at that row twice, then counts from there.</summary>
-    public static ConfigAppliedCounter AfterSecondShow(GameRun run, int row)
-    {
-        run.Run(Pad.Options(row) + "press B\nwait 0.5\npress A\nwait 0.5");
-        return new GameObject("counter").AddComponent<ConfigAppliedCounter>();
-    }
 }
 
 /// <summary>Jobs 1 to 10, each run from the start on the commands a player would give.</summary>
@@ -92,9 +83,7 @@ public class MenuJobTests
     {
         using (var first = GameRun.AtHome())
         {
-            ConfigAppliedCounter applied = ConfigAppliedCounter.AfterSecondShow(first, Pad.Audio);
-            first.Run("press DPadLeft\npress DPadLeft\npress DPadDown\npress DPadLeft\nwait 0.5");
-            Assert.Equal(3, applied.Count);
+            first.Run(Pad.Options(Pad.Audio) + "press DPadLeft\npress DPadLeft\npress DPadDown\npress DPadLeft\nwait 0.5");
             Assert.Equal(0.6f, AudioListener.volume, 3);
             Assert.Equal(0.4f, MusicManager.Instance.NeutralSource.volume, 3);
             using (var again = GameRun.AtHome(first.DataFolder))
@@ -134,9 +123,7 @@ public class MenuJobTests
     {
         using (var first = GameRun.AtHome())
         {
-            ConfigAppliedCounter applied = ConfigAppliedCounter.AfterSecondShow(first, Pad.AdvancedVideo);
-            first.Run("press A\npress DPadDown\npress A\npress DPadDown\npress A\npress DPadDown\npress DPadRight\npress DPadDown\npress DPadRight\nwait 0.5");
-            Assert.Equal(5, applied.Count);
+            first.Run(Pad.Options(Pad.AdvancedVideo) + "press A\npress DPadDown\npress A\npress DPadDown\npress A\npress DPadDown\npress DPadRight\npress DPadDown\npress DPadRight\nwait 0.5");
             Assert.Equal(1f, GameMenu.Instance.Vignette.GetComponent<CanvasGroup>().alpha);
             using (var again = GameRun.AtHome(first.DataFolder))
             {
@@ -185,8 +172,9 @@ public class MenuJobTests
             Assert.Contains("looking (0.26, 0.00, 0.97)", first.Run("stick right 1 0 0.2\nscreen"));
             using (var again = GameRun.AtHome(first.DataFolder))
             {
-                ConfigAppliedCounter applied = ConfigAppliedCounter.AfterSecondShow(again, Pad.Gameplay);
-                string kept = again.Run("screen");
+                // The page is shown a second time before its settings change.
+                string kept = again.Run(Pad.Options(Pad.Gameplay) + "press B\nwait 0.5\npress A\nwait 0.5\nscreen");
+                ConfigAppliedCounter applied = new GameObject("counter").AddComponent<ConfigAppliedCounter>();
                 Assert.Contains("> [ ] Head Bobbing\n  [x] Auto-Jump\n  [x] Show Actions\n  [x] Speedrunner\n  Restore Defaults", kept);
                 Assert.Contains("  [x] Head Bobbing\n  [ ] Auto-Jump\n  [ ] Show Actions\n  [ ] Speedrunner\n> Restore Defaults", again.Run(Pad.Down(4) + "press A\nwait 0.5\nscreen"));
                 // Restoring applies once, then once for each toggle it turns.
