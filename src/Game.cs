@@ -436,10 +436,10 @@ public class Game : MonoBehaviour
 	public void GoToNextLevel()
 	{
 		// At the last available level this falls back to the menu.
-		int nextlevelIndex = GetNextAvailableLevelIndex(Level.Instance.LevelIndex);
-		if (nextlevelIndex != -1)
+		int nextLevelIndex = GetNextAvailableLevelIndex(Level.Instance.LevelIndex);
+		if (nextLevelIndex != -1)
 		{
-			GoToLevel(nextlevelIndex);
+			GoToLevel(nextLevelIndex);
 		}
 		else
 		{

@@ -426,7 +426,7 @@ public class GameMenu : MonoBehaviour
 		}
 	}
 
-	void PlaySelectSound(bool b)
+	void PlaySelectSound(bool isOn)
 	{
 		PlaySelectSound();
 	}

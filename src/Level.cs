@@ -1002,6 +1002,6 @@ public class Level : MonoBehaviour
     {
         // Sorts farthest rift first, so it gets the lowest camera depth and nearer rifts render
         // over it. Flipping the sign would draw far rifts on top of near ones.
-        return -a.SquareDistanceToCamera.CompareTo(b.SquareDistanceToCamera);
+        return -a.DistanceToCamera.CompareTo(b.DistanceToCamera);
     }
 }

@@ -213,13 +213,13 @@ public class MusicManager : MonoBehaviour
         }
 
         // Handle in-level fading.
-        var effectsVolume = Game.Instance.Config.Audio;
+        var audioConfig = Game.Instance.Config.Audio;
         var alpha = DimensionalAmbience.Instance.RatioSmoothedDimension;
         // Final volume = music volume × fade × crossfade. For example, an alpha of 0.25 gives the
         // positive track 25% and the negative track 75%.
-        NeutralSource.volume = effectsVolume.MusicVolume * _volume;
-        PositiveSource.volume = effectsVolume.MusicVolume * _volume * Mathf.Clamp01(alpha);
-        NegativeSource.volume = effectsVolume.MusicVolume * _volume * Mathf.Clamp01(1 - alpha);
+        NeutralSource.volume = audioConfig.MusicVolume * _volume;
+        PositiveSource.volume = audioConfig.MusicVolume * _volume * Mathf.Clamp01(alpha);
+        NegativeSource.volume = audioConfig.MusicVolume * _volume * Mathf.Clamp01(1 - alpha);
     }
     #endregion
 

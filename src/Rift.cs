@@ -23,7 +23,7 @@ public class Rift : MonoBehaviour
 	/// </summary>
 	private HashSet<RiftCrosser> _potentialCrossers;
 	private bool _isVisible;
-	private float _sqrDistToCamera;
+	private float _distToCamera;
 	private bool _firstTime;
 
 	public event RiftCrossedHandler Crossed;
@@ -31,7 +31,7 @@ public class Rift : MonoBehaviour
 	#region Properties
 
 	public Camera RiftCamera { get { return _riftCamera; } }
-	public float SquareDistanceToCamera { get { return _sqrDistToCamera; } }
+	public float DistanceToCamera { get { return _distToCamera; } }
 
 	#endregion
 
@@ -59,7 +59,7 @@ public class Rift : MonoBehaviour
 		// The rift camera is parented to the main camera so it follows the view, and it renders
 		// neutral layers plus only the opposite dimension's layer.
 		GameObject riftCameraPrefab = Resources.Load<GameObject>("rift_camera");
-		GameObject riftCameraObject = (GameObject) Instantiate(riftCameraPrefab);
+		GameObject riftCameraObject = Instantiate(riftCameraPrefab);
 		riftCameraObject.name = riftCameraPrefab.name;
 
 		riftCameraObject.transform.position = Camera.main.transform.position;
@@ -70,7 +70,7 @@ public class Rift : MonoBehaviour
 		_riftCamera.nearClipPlane = Camera.main.nearClipPlane;
 		_riftCamera.farClipPlane = Camera.main.farClipPlane;
 		CreateTargetTexture();
-		_riftCamera.cullingMask = (int) LevelCamera.Instance.NeutralCullingMask |
+		_riftCamera.cullingMask = LevelCamera.Instance.NeutralCullingMask |
 			(1 << DimensionUtils.DimensionToLayer(DimensionUtils.GetOppositeDimension(DimensionUtils.GetDimension(this))));
 
 		if (DimensionUtils.GetDimension(this) == Dimension.Positive)
@@ -110,7 +110,7 @@ public class Rift : MonoBehaviour
 			bool isCrosserWithinRange = riftCrosserPosition.sqrMagnitude < Radius;
 
 			Collider mainCollider = riftCrosser.MainCollider;
-			Collider player = Player.Instance.MainCollider;
+			Collider playerCollider = Player.Instance.MainCollider;
 
 			// Leaving range without crossing restores the collisions turned off on entry.
 			if (!isCrosserWithinRange && _potentialCrossers.Contains(riftCrosser))
@@ -124,7 +124,7 @@ public class Rift : MonoBehaviour
                         Physics.IgnoreCollision(mainCollider, col, false);
                     }
 
-					if (mainCollider == player)
+					if (mainCollider == playerCollider)
 					{
                         Player.Instance.RemoveIgnoredGroundObject(DiskCollider);
                         foreach (var col in AdditionalBarriers)
@@ -151,7 +151,7 @@ public class Rift : MonoBehaviour
                             Physics.IgnoreCollision(mainCollider, col);
                         }
 
-						if (mainCollider == player)
+						if (mainCollider == playerCollider)
 						{
                             Player.Instance.AddIgnoredGroundObject(DiskCollider);
                             foreach (var col in AdditionalBarriers)
@@ -190,7 +190,7 @@ public class Rift : MonoBehaviour
                     }
 
 
-					if (mainCollider == player)
+					if (mainCollider == playerCollider)
 					{
                         Player.Instance.RemoveIgnoredGroundObject(DiskCollider);
                         foreach (var col in AdditionalBarriers)
@@ -216,8 +216,7 @@ public class Rift : MonoBehaviour
 			_renderer.enabled = _riftCamera.enabled;
 		}
 
-		// Despite the field name, this holds the plain distance, not its square.
-		_sqrDistToCamera = displacementToCamera.magnitude;
+		_distToCamera = displacementToCamera.magnitude;
 
 		if (_riftCamera.enabled)
 		{
@@ -261,6 +260,6 @@ public class Rift : MonoBehaviour
 	/// </summary>
 	public int CompareTo(object other)
 	{
-		return (other as Rift)._sqrDistToCamera.CompareTo(_sqrDistToCamera);
+		return (other as Rift)._distToCamera.CompareTo(_distToCamera);
 	}
 }

@@ -174,12 +174,12 @@ public class ScriptedTrack : MonoBehaviour
             Vector3 movementDirection = (waypoint - _preOperationPosition).normalized;
             // Mostly vertical moves set the transform directly; other moves go through
             // MovePosition.
-            bool touchesStraightLine = Mathf.Abs(Vector3.Dot(movementDirection, transform.up)) > 0.5f;
+            bool isMostlyVertical = Mathf.Abs(Vector3.Dot(movementDirection, transform.up)) > 0.5f;
 			if (_operationTime < currentOperation.Duration)
 			{
 				float t = _operationTime / currentOperation.Duration;
                 float lt = _movementLerpCurve.Evaluate(t);
-                if (touchesStraightLine)
+                if (isMostlyVertical)
 				    transform.position = Vector3.Lerp(_preOperationPosition, waypoint, lt);
                 else
                     _rigidbody.MovePosition(Vector3.Lerp(_preOperationPosition, waypoint, lt));
@@ -195,12 +195,12 @@ public class ScriptedTrack : MonoBehaviour
 		{
             Quaternion newRotation = _preOperationRotation * Quaternion.AngleAxis(currentOperation.Angle, currentOperation.Axis);
             // Rotations about y go through MoveRotation; other axes set the transform directly.
-            bool rotatesOnAxis = currentOperation.Axis != Vector3.up;
+            bool rotatesOffUpAxis = currentOperation.Axis != Vector3.up;
             if (_operationTime < currentOperation.Duration)
             {
                 float t = _operationTime / currentOperation.Duration;
                 float st = _rotationSlerpCurve.Evaluate(t);
-                if (rotatesOnAxis)
+                if (rotatesOffUpAxis)
                     transform.rotation = Quaternion.Slerp(_preOperationRotation, newRotation, st);
                 else
                     _rigidbody.MoveRotation(Quaternion.Slerp(_preOperationRotation, newRotation, st));

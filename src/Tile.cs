@@ -167,8 +167,8 @@ public class Tile : MonoBehaviour, IWalkableSurface
         // Flip normal, if it's not facing "upwards"
         Vector3 locPointZY = new Vector3(0, locPos.y, locPos.z);
         // Sign of zero is 1 in Unity, so a point on the twist axis keeps the unflipped normal.
-        float dot = Mathf.Sign(Vector3.Dot(locPointZY, locNormal));
-        locNormal *= dot;
+        float facingSign = Mathf.Sign(Vector3.Dot(locPointZY, locNormal));
+        locNormal *= facingSign;
 
         Vector3 tanFor = Vector3.Cross(Vector3.right, locNormal);
 

@@ -76,12 +76,12 @@ namespace UnityEngine.EventSystems
                 return false;
             }
 
-            bool isShouldActivate = GamepadManager.Instance.WasButtonPressed(GamepadButton.A);
-            isShouldActivate |= GamepadManager.Instance.WasButtonPressed(GamepadButton.B);
-            isShouldActivate |= GamepadManager.Instance.WasButtonPressed(GamepadButton.Pause);
-            isShouldActivate |= (GamepadManager.Instance.GetAnalog(GamepadAnalog.LeftStickX) != 0f);
-            isShouldActivate |= (GamepadManager.Instance.GetAnalog(GamepadAnalog.LeftStickY) != 0f);
-            return isShouldActivate;
+            bool shouldActivate = GamepadManager.Instance.WasButtonPressed(GamepadButton.A);
+            shouldActivate |= GamepadManager.Instance.WasButtonPressed(GamepadButton.B);
+            shouldActivate |= GamepadManager.Instance.WasButtonPressed(GamepadButton.Pause);
+            shouldActivate |= (GamepadManager.Instance.GetAnalog(GamepadAnalog.LeftStickX) != 0f);
+            shouldActivate |= (GamepadManager.Instance.GetAnalog(GamepadAnalog.LeftStickY) != 0f);
+            return shouldActivate;
         }
 
         public override void ActivateModule()
