@@ -30,14 +30,14 @@ public class DimensionalAmbience : MonoBehaviour {
     }
 
     // lifecycle
-    private new void Awake () {
+    private void Awake () {
         // The first instance stays registered.
         if (_instance == null) {
             _instance = this;
         }
     }
 
-    private new void OnDestroy () {
+    private void OnDestroy () {
         if (_instance == this) {
             _instance = null;
         }

@@ -38,7 +38,7 @@ public static class SerializationUtils
             // Seek back to the start so we deserialize it from the beginning.
             ms.Seek(0, SeekOrigin.Begin);
 
-            return bf.Deserialize(ms) as object;
+            return bf.Deserialize(ms);
         }
     }
 

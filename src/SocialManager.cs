@@ -56,7 +56,7 @@ public class SocialManager : MonoBehaviour
     /// Assigned when a specific saved game file is first opened and remains assigned throughout the 
     /// remainder of the game session.
     /// </remarks>
-    private GooglePlayGames.BasicApi.SavedGame.ISavedGameMetadata _gameSaveMetadata;
+    private ISavedGameMetadata _gameSaveMetadata;
     private TimeSpan _prevSessionSavedGameTime;
 
     private bool _isGameProgressDirty;
