@@ -62,7 +62,7 @@ public class GameProgressData
             }
 
             // Chapters hold 8 levels, e.g. level index 13 is chapter 1, level 5.
-            return ret / 8;
+            return ret / Game.NumLevelsPerChapter;
         }
     }
 
@@ -81,7 +81,7 @@ public class GameProgressData
                 return -1;
             }
 
-            return ret % 8;
+            return ret % Game.NumLevelsPerChapter;
         }
     }
 
@@ -101,7 +101,7 @@ public class GameProgressData
 
             // Also 8 levels per chapter. -1 (nothing completed) is passed through instead of
             // dividing.
-            return ret / 8;
+            return ret / Game.NumLevelsPerChapter;
         }
     }
 
@@ -121,7 +121,7 @@ public class GameProgressData
                 return -1;
             }
 
-            return ret % 8;
+            return ret % Game.NumLevelsPerChapter;
         }
     }
 

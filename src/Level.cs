@@ -138,13 +138,13 @@ public class Level : MonoBehaviour
     // Get the index of the chapter that this level is in.
     public int ChapterIndex
     {
-        get { return _levelIndex / 8; }
+        get { return _levelIndex / Game.NumLevelsPerChapter; }
     }
 
     // Get the index of this level within its chapter.
     public int ChapterLevelIndex
     {
-        get { return _levelIndex % 8; }
+        get { return _levelIndex % Game.NumLevelsPerChapter; }
     }
     
     // Get the state of the level.
@@ -250,9 +250,8 @@ public class Level : MonoBehaviour
         get {
             // Statistics are created in Start, so this returns false before then.
             if (_statistics == null) return false;
-            var library = Game.Instance;
             return _statistics.NumTerminalActivations <= 
-                library.GetLevelRequiredActions(_levelIndex);
+                Game.Instance.GetLevelRequiredActions(_levelIndex);
         }
     }
     
@@ -910,10 +909,9 @@ public class Level : MonoBehaviour
         }
         
         Game.JustCompletedLevelIndex = _levelIndex;
-        var socialMgr = SocialManager.Instance;
         // Must be read before ProcessLevelCompletion raises HighestCompletedLevelIndex, or a first
         // completion would never count as new.
-        Game.JustCompletedNewLevel = _levelIndex > socialMgr.GameProgress.HighestCompletedLevelIndex;
+        Game.JustCompletedNewLevel = _levelIndex > SocialManager.Instance.GameProgress.HighestCompletedLevelIndex;
         
         // Mark off completion and process achievements.
         ProcessLevelCompletion(_levelIndex);
@@ -979,15 +977,13 @@ public class Level : MonoBehaviour
             AchievementID.ShockingDevelopment,
             AchievementID.FullGravityOfTheSituation,
         };
-        // The bound of 4 matches the four chapter achievement IDs above. The divide and modulo by
-        // 8 in ChapterIndex assume the same chapter size.
-        for (var i = 0; i < 4; i++) {
+        for (var i = 0; i < Game.NumChapters; i++) {
             var atLevelIndex = progress.HighestCompletedLevelIndex + 1;
-            var chapterStartLevelIndex = i*8;
+            var chapterStartLevelIndex = i*Game.NumLevelsPerChapter;
             // Counts how far progress reaches into chapter i, capped at the eight levels per
             // chapter. With highest completed index 10, atLevelIndex is 11: chapter 0 gets 8
             // steps, chapter 1 gets 3, and chapter 2 would get -5, which stops the loop.
-            var stepsToSet = Mathf.Min(8, atLevelIndex - chapterStartLevelIndex);
+            var stepsToSet = Mathf.Min(Game.NumLevelsPerChapter, atLevelIndex - chapterStartLevelIndex);
             if (stepsToSet > 0) {
                 SocialManager.Instance.SetAchievementSteps(chapterLockedIDs[i], stepsToSet);
             } else {

@@ -104,9 +104,8 @@ public class PlayPage : MonoBehaviour
         if (_selectedChapterLevelIndices == null)
         {
             // The array is static, so each chapter's remembered level survives this page being
-            // rebuilt, and it is only allocated on the first run. There is one slot per chapter,
-            // and the four chapters match the loops in Start.
-            _selectedChapterLevelIndices = new int[4];
+            // rebuilt, and it is only allocated on the first run. There is one slot per chapter.
+            _selectedChapterLevelIndices = new int[Game.NumChapters];
         }
     }
 
@@ -122,10 +121,10 @@ public class PlayPage : MonoBehaviour
         _levelConveyerTransform.sizeDelta = new Vector2(_levelViewWidth * 3, 0);
 
         // Generate all grids, each a separate chapter.
-        _levelGridTransforms = new RectTransform[4];
-        // There are four chapters of eight levels each, and these counts recur throughout the
-        // class. Cell j of grid i is global level i * 8 + j, so chapter 1, cell 2 is level 10.
-        for (var i = 0; i < 4; i++)
+        _levelGridTransforms = new RectTransform[Game.NumChapters];
+        // Cell j of grid i is global level i * Game.NumLevelsPerChapter + j, so chapter 1, cell 2
+        // is level 10.
+        for (var i = 0; i < Game.NumChapters; i++)
         {
             var levelGrid = Instantiate(LevelGridPrefab);
             levelGrid.name = LevelGridPrefab.name + "_" + (i + 1);
@@ -137,7 +136,7 @@ public class PlayPage : MonoBehaviour
             levelGrid.transform.localScale = Vector3.one;
             _levelGridTransforms[i] = levelGrid.transform as RectTransform;
 
-            for (var j = 0; j < 8; j++)
+            for (var j = 0; j < Game.NumLevelsPerChapter; j++)
             {
                 var levelCell = Instantiate(LevelCellPrefab);
                 levelCell.name = LevelCellPrefab.name + "_" + (j + 1);
@@ -171,8 +170,8 @@ public class PlayPage : MonoBehaviour
             }
 
             // Collect the grid's toggles.
-            var toggles = new Toggle[8];
-            for (var j = 0; j < 8; j++)
+            var toggles = new Toggle[Game.NumLevelsPerChapter];
+            for (var j = 0; j < Game.NumLevelsPerChapter; j++)
             {
                 toggles[j] = _levelGridTransforms[i].GetChild(j).GetComponent<Toggle>();
             }
@@ -193,7 +192,7 @@ public class PlayPage : MonoBehaviour
         // chapter is used, and if none is available the remembered index is passed on unchanged.
         if (!Game.Instance.IsLevelAvailable(_selectedChapterIndex, chapterLevelIndex))
         {
-            for (var i = 0; i < 8; i++)
+            for (var i = 0; i < Game.NumLevelsPerChapter; i++)
             {
                 if (Game.Instance.IsLevelAvailable(_selectedChapterIndex, i))
                 {
@@ -220,7 +219,7 @@ public class PlayPage : MonoBehaviour
         PreviousChapterButton.interactable = chapterIndex > 0;
 
         // Configure focus for current chapter.
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < Game.NumChapters; i++)
         {
             // Only the visible chapter's grid accepts input, so navigation cannot reach the
             // off-screen grids.
@@ -360,7 +359,7 @@ public class PlayPage : MonoBehaviour
             _levelConveyerTransform.anchoredPosition = anchoredPosition;
 
             // Update the grids' scales.
-            for (var i = 0; i < 4; i++)
+            for (var i = 0; i < Game.NumChapters; i++)
             {
                 // Grids shrink while sliding, with scale = 0.95^error floored at 0.6. For example,
                 // error 1 gives 0.95, 5 gives about 0.77, 20 or more gives 0.6, and 0 gives 1.
@@ -409,9 +408,9 @@ public class PlayPage : MonoBehaviour
         var gameProgress = SocialManager.Instance.GameProgress;
 
         // Set which levels have been completed or are perfect.
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < Game.NumChapters; i++)
         {
-            for (var j = 0; j < 8; j++)
+            for (var j = 0; j < Game.NumLevelsPerChapter; j++)
             {
                 var cell = _levelGridTransforms[i].GetChild(j);
 
@@ -420,7 +419,7 @@ public class PlayPage : MonoBehaviour
                 var starObject = cell.FindChild("star").gameObject;
 
                 // Check if the level is completed or perfect.
-                var levelIndex = i * 8 + j;
+                var levelIndex = i * Game.NumLevelsPerChapter + j;
                 // Only available levels at or below the highest completed global index get a mark.
                 // A star replaces the check for perfect levels, and marks are only ever switched
                 // on here.
@@ -586,9 +585,9 @@ public class PlayPage : MonoBehaviour
     {
         // Reloaded progress can change which levels are available, so the toggles are refreshed
         // before the selection is reapplied.
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < Game.NumChapters; i++)
         {
-            for (var j = 0; j < 8; j++)
+            for (var j = 0; j < Game.NumLevelsPerChapter; j++)
             {
                 var cell = _levelGridTransforms[i].GetChild(j);
                 var toggle = cell.GetComponent<Toggle>();
