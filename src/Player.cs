@@ -390,7 +390,7 @@ public class Player : MonoBehaviour
 
         _feetAudio.volume = 1f;
         _feetAudio.pitch = 1f;
-        _feetAudio.PlayDelayed(Mathf.Max(0f, _groundRayHeight - (Time.time - _lastFootstepTime)));
+        _feetAudio.PlayDelayed(Mathf.Max(0f, 0.2f - (Time.time - _lastFootstepTime)));
         _animation.CrossFade("player_idle");
         _lastFootstepTime = Time.time;
     }
@@ -413,12 +413,12 @@ public class Player : MonoBehaviour
     }
 
     /// <summary>
-    /// Ground probing is skipped for 0.2 s after a jump (the _groundRayHeight value reused as
-    /// seconds), so the ray cannot report the ground just left and cancel the jump.
+    /// Ground probing is skipped for 0.2 s after a jump, so the ray cannot report the ground just
+    /// left and cancel the jump.
     /// </summary>
     void UpdateGroundInfo()
     {
-        if (Time.time - _lastJumpTime <= _groundRayHeight)
+        if (Time.time - _lastJumpTime <= 0.2f)
             return;
 
         Ray ray = new Ray(transform.position + transform.up * (-_halfHeight + _currentGroundRayHeight),
@@ -586,13 +586,13 @@ public class Player : MonoBehaviour
         // A current tile is only ever set together with a ground, so _ground is non-null here.
         if (_currentTile != null)
         {
-            Matrix4x4 groundMatrix = _ground.transform.localToWorldMatrix;
+            Matrix4x4 groundMatrix = _ground.localToWorldMatrix;
 
             // A delta is only valid against the same ground. On a new ground the stored matrix
             // belongs to another object, so the carry samples restart.
             if (_ground == _prevGround)
             {
-                Matrix4x4 groundMatrix_inv = _ground.transform.worldToLocalMatrix;
+                Matrix4x4 groundMatrix_inv = _ground.worldToLocalMatrix;
                 // The product reduces to groundDelta times the player's world matrix, so the
                 // player follows the ground's translation and rotation since the last frame.
                 Matrix4x4 groundDelta = groundMatrix * _prevGroundMatrix.inverse;
@@ -606,7 +606,7 @@ public class Player : MonoBehaviour
                 _totalCarrySamplingTime += Time.deltaTime;
 
                 // Keeps roughly the last 0.2 s of carry samples, but always at least one.
-                while (_totalCarrySamplingTime > _groundRayHeight && _carryPositionDeltaSamples.Count > 1)
+                while (_totalCarrySamplingTime > 0.2f && _carryPositionDeltaSamples.Count > 1)
                 {
                     _carryPositionDeltaSamples.RemoveAt(0);
                     _totalCarrySamplingTime -= _carryTimeDeltaSamples[0];
@@ -930,12 +930,12 @@ public class Player : MonoBehaviour
     {
         // The first 0.2 s of a boost ignores collisions. After that, touching anything but the
         // booster's collider ends the boost.
-        if (_isBoosting && _boostTime > _groundRayHeight && collision.collider != _booster.GetComponent<Collider>())
+        if (_isBoosting && _boostTime > 0.2f && collision.collider != _booster.GetComponent<Collider>())
         {
             StopBoosting();
             // The thud plays only when the contact normal is mostly sideways, with |local y| ≤
             // 0.2.
-            if (Mathf.Abs(transform.InverseTransformDirection(collision.contacts[0].normal).y) <= _groundRayHeight)
+            if (Mathf.Abs(transform.InverseTransformDirection(collision.contacts[0].normal).y) <= 0.2f)
                 AudioSource.PlayClipAtPoint(ThudSound, collision.contacts[0].point);
         }
     }
