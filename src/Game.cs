@@ -168,6 +168,9 @@ public class Game : MonoBehaviour
 		{
 			Camera.main.GetComponent<ColorManager>().enabled = true;
 			GoToLevel(LevelToTest);
+			while (_isLoadingLevel) {
+				yield return null;
+			}
 			_config.Audio.Apply();
 			_config.Gameplay.Apply();
 		}

@@ -139,7 +139,7 @@ public class RulerRing : MonoBehaviour
 		_mesh.uv = uv;
 		_mesh.RecalculateBounds();
 		_mesh.RecalculateNormals();
-		_mesh.Optimize();
+		_mesh.OptimizeIndexBuffers();
 
 		PositiveImage.sharedMesh = _mesh;
 		NegativeImage.sharedMesh = _mesh;
@@ -189,7 +189,7 @@ public class RulerRing : MonoBehaviour
 		_mesh.vertices = currentVertices;
 		_mesh.RecalculateBounds();
 		_mesh.RecalculateNormals();
-		_mesh.Optimize();
+		_mesh.OptimizeIndexBuffers();
 	}
 
 	private float EvaluateTickerHeight(float theta)

@@ -74,7 +74,7 @@ namespace UnityEngine
         public void MarkDynamic() { }
         public void RecalculateBounds() { }
         public void RecalculateNormals() { }
-        public void Optimize() { }
+        public void OptimizeIndexBuffers() { }
     }
 
     public sealed class Shader : Object
