@@ -150,8 +150,8 @@ public class GamepadManager : MonoBehaviour
     {
         // Unity's KeyCode enum lays out 20 buttons per joystick. For example, pad index 1, button
         // 3 gives Joystick1Button0 + 23.
-        int buttonOffset = 20;
-        KeyCode keyCode = KeyCode.Joystick1Button0 + buttonOffset * padIndex + button;
+        int buttonsPerJoystick = 20;
+        KeyCode keyCode = KeyCode.Joystick1Button0 + buttonsPerJoystick * padIndex + button;
         return Input.GetKey(keyCode);
     }
 

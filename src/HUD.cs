@@ -284,12 +284,12 @@ public class HUD : MonoBehaviour
             if (isVisible)
             {
                 GoalMarker.gameObject.SetActive(true);
-                Vector3 onScreen3 = goalTransform.position + goalTransform.up * LevelGoal.Instance.MarkerHeight;
-                Vector2 onScreen2 = Vector2.zero;
+                Vector3 markerWorldPosition = goalTransform.position + goalTransform.up * LevelGoal.Instance.MarkerHeight;
+                Vector2 markerCanvasPosition = Vector2.zero;
                 // World to screen uses the main camera, and screen to canvas space uses the UI
                 // camera rendering this canvas.
-                RectTransformUtility.ScreenPointToLocalPointInRectangle(_rectTransform, RectTransformUtility.WorldToScreenPoint(Camera.main, onScreen3), _uiCamera, out onScreen2);
-                _goalMarkerRectTransform.anchoredPosition = onScreen2;
+                RectTransformUtility.ScreenPointToLocalPointInRectangle(_rectTransform, RectTransformUtility.WorldToScreenPoint(Camera.main, markerWorldPosition), _uiCamera, out markerCanvasPosition);
+                _goalMarkerRectTransform.anchoredPosition = markerCanvasPosition;
             }
             else
             {

@@ -509,12 +509,12 @@ public class Player : MonoBehaviour
 
                 if (walkableSurface != null)
                 {
-                    bool shouldAdjustGroundInfo = true;
-                    walkableSurface.GetWalkingParameters(ref _groundPoint, ref _groundNormal, ref shouldAdjustGroundInfo);
+                    bool isWalkable = true;
+                    walkableSurface.GetWalkingParameters(ref _groundPoint, ref _groundNormal, ref isWalkable);
                     Tile tile = groundColliderTransform.GetComponent<Tile>();
                     Tile prevTile = _currentTile;
 
-                    if (shouldAdjustGroundInfo && tile.enabled &&
+                    if (isWalkable && tile.enabled &&
                         Vector3.Angle(_groundNormal, groundColliderTransform.up) < MaxGroundSlope)
                     {
                         _currentTile = tile;
@@ -669,16 +669,16 @@ public class Player : MonoBehaviour
         {
             // Angle between the terminal's facing and the direction from it to the eyes; 0 means
             // the terminal's front is being looked at.
-            float eyeFocusToAngle = Vector3.Angle(-nearestEyeFocus, nearestTerminal.transform.forward);
+            float eyeFocusFromAngle = Vector3.Angle(-nearestEyeFocus, nearestTerminal.transform.forward);
 
             if (nearestSqrEyeFocusToDistance <= MaxNearTerminalFocusDistance * MaxNearTerminalFocusDistance)
             {
-                if (eyeFocusToAngle <= MaxNearTerminalFocusFromAngle)
+                if (eyeFocusFromAngle <= MaxNearTerminalFocusFromAngle)
                     focusedTerminal = nearestTerminal;
             }
             else
             {
-                if (eyeFocusToAngle <= MaxTerminalFocusFromAngle)
+                if (eyeFocusFromAngle <= MaxTerminalFocusFromAngle)
                     focusedTerminal = nearestTerminal;
             }
         }

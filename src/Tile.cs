@@ -131,24 +131,24 @@ public class Tile : MonoBehaviour, IWalkableSurface
         Vector3 locPos = transform.InverseTransformPoint(point);
         // Arc centre lies at (0, radius, -radius) in local space; x is ignored, so the slope is
         // the same across its width.
-        Vector3 toCenter = locPos - new Vector3(0, radius, -radius);
-        toCenter.x = 0;
-        float distLen = toCenter.magnitude;
+        Vector3 fromCenter = locPos - new Vector3(0, radius, -radius);
+        fromCenter.x = 0;
+        float distLen = fromCenter.magnitude;
         // A point exactly on the arc centre gives zero length and a NaN normal.
-        Vector3 toCenterNormal = toCenter / distLen;
+        Vector3 fromCenterNormal = fromCenter / distLen;
         // Outside the arc means the convex side, so the point is pushed outward by half the
         // thickness; inside is the concave side.
         if (distLen > radius)
         {
-            normal = transform.TransformDirection(toCenterNormal);
-            point = transform.TransformPoint(locPos - toCenter +
-                toCenterNormal * (radius + _halfTileThickness));
+            normal = transform.TransformDirection(fromCenterNormal);
+            point = transform.TransformPoint(locPos - fromCenter +
+                fromCenterNormal * (radius + _halfTileThickness));
         }
         else
         {
-            normal = transform.TransformDirection(-toCenterNormal);
-            point = transform.TransformPoint(locPos - toCenter +
-                toCenterNormal * (radius - _halfTileThickness));
+            normal = transform.TransformDirection(-fromCenterNormal);
+            point = transform.TransformPoint(locPos - fromCenter +
+                fromCenterNormal * (radius - _halfTileThickness));
             
         }
     }
