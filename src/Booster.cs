@@ -84,7 +84,6 @@ public class Booster : MonoBehaviour {
         float horizontalDistance = time * HorizontalBoostSpeed;
         float verticalDistance = _a * Mathf.Pow(horizontalDistance + _b, 2f) + _c;
         // The extra 1 unit lifts the whole path above the booster's origin.
-        Vector3 boostPosition = origin + forward * horizontalDistance + up * (verticalDistance + 1f);
-        return boostPosition;
+        return origin + forward * horizontalDistance + up * (verticalDistance + 1f);
     }
 }

@@ -314,14 +314,14 @@ public class GameMenu : MonoBehaviour
 			UnpopulatePage();
 
 			_currentPage.SendMessage("OnPageHidden", SendMessageOptions.DontRequireReceiver);
-			_currentPage.gameObject.SetActive(false);
+			_currentPage.SetActive(false);
 		}
 
 		_currentPage = GetPage(pageId);
 
 		if (_currentPage != null)
 		{
-			_currentPage.gameObject.SetActive(true);
+			_currentPage.SetActive(true);
 			// Buttons move into the shared panel and the title key is set before localizing, so
 			// the moved texts are included.
 			PopulatePage();

@@ -750,7 +750,7 @@ public class Level : MonoBehaviour
     {
         // Sorts the shared array in place, so callers holding the Rifts array see its order change
         // from frame to frame.
-        System.Array.Sort(_rifts, CompareRifts);
+        Array.Sort(_rifts, CompareRifts);
         for (int i = 0; i < _rifts.Length; i++) {
             // Depth follows sorted order, so with three rifts the farthest gets 0 and the nearest
             // gets 2. This is recomputed every frame because distances change as the camera moves.

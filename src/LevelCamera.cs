@@ -135,7 +135,7 @@ public class LevelCamera : MonoBehaviour
 
                     // Runs from 0 to 1 over the player's despawn duration, then holds at 1. The
                     // curve's value is used directly as the field of view.
-                    float relativeTime = Mathf.Clamp01(_finalDespawnTime / Player.Instance.DespawnDuration);
+                    float relativeTime = Mathf.Clamp01(_finalDespawnTime / player.DespawnDuration);
 
                     // Lerp by deltaTime × strength moves a share of the remaining gap each frame.
                     // For example, at 60 fps with strength 6 that share is 10%.

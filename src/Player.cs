@@ -318,7 +318,7 @@ public class Player : MonoBehaviour
         _prevGround = null;
         _currentTile = null;
         // Duration estimate at 6.5 units per second: a target distance of 13 gives 2 s.
-        _estimatedBoostDuration = _booster.TargetDistance / 6.5f;
+        _estimatedBoostDuration = _booster.TargetDistance / Booster.HorizontalBoostSpeed;
         Func<float, Vector3> trajectoryFunc = booster.GetCurrentTrajectoryFunction();
         _hasMoveControl = false;
         GetComponent<Gravitator>().enabled = false;

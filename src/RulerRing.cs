@@ -84,8 +84,8 @@ public class RulerRing : MonoBehaviour
 			int ti = vid;
 			int bi = vid + 1;
 			// The modulo joins the last segment back to the first pair, closing the ring.
-			int tj = (vid + 2) % (Ruler.NumTickers * 2);
-			int bj = (vid + 3) % (Ruler.NumTickers * 2);
+			int tj = (vid + 2) % _numRingVertices;
+			int bj = (vid + 3) % _numRingVertices;
 
 			triangles[i] = ti;
 			triangles[i + 1] = bi;

@@ -5,7 +5,7 @@ using System.Globalization;
 
 // Quick and dirty scripting language I built in an hour
 
-[System.Serializable]
+[Serializable]
 public class ScriptedTrackState
 {
     public Vector3 PreOperationPosition;

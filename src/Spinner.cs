@@ -20,7 +20,7 @@ public class Spinner : MonoBehaviour
 
         if (this.RandomizeInitialRotation)
         {
-            this.transform.Rotate(this.Axis, UnityEngine.Random.Range(0f, 360f));
+            this.transform.Rotate(this.Axis, Random.Range(0f, 360f));
         }
 
         if (_rigidbody != null)
