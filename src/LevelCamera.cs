@@ -134,7 +134,7 @@ public class LevelCamera : MonoBehaviour
                     _finalDespawnTime += Time.deltaTime;
 
                     // Runs from 0 to 1 over the player's despawn duration, then holds at 1. The
-                    // curve's value is used directly as the field of view.
+                    // curve's value is the field of view eased toward.
                     float relativeTime = Mathf.Clamp01(_finalDespawnTime / player.DespawnDuration);
 
                     // Lerp by deltaTime × strength moves a share of the remaining gap each frame.

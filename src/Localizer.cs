@@ -42,9 +42,9 @@ public class Localizer
                     }
                 }
 
-                // Reached only if every asset of the language loaded and parsed. Any exception,
-                // including a repeated language name, drops that language, and its lookups then
-                // fall back to English.
+                // Reached only if every asset of the language loaded and parsed. Any exception
+                // drops that language, and its lookups then fall back to English; a repeated
+                // language name keeps its first table.
                 _localizedStrings.Add(languageName, localizedStrings);
             }
             catch { }

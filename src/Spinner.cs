@@ -14,7 +14,7 @@ public class Spinner : MonoBehaviour
     private void Awake()
     {
         _rigidbody = this.GetComponent<Rigidbody>();
-        // Only rotation about world up goes through the rigidbody. Any other axis rotates the
+        // Only rotation about local up goes through the rigidbody. Any other axis rotates the
         // transform directly.
         _isTumble = (this.Axis != Vector3.up);
 

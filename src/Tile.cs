@@ -157,8 +157,8 @@ public class Tile : MonoBehaviour, IWalkableSurface
         ref Vector3 point, ref Vector3 normal, float twistLength, float twistAngle)
     {
         Vector3 locPos = transform.InverseTransformPoint(point);
-        // Smooth ramp in 0..1: at x = -twistLength it is about 0.5 - 0.5/2^8 ≈ 0.498, at 0 it is
-        // 0.5, near +twistLength about 0.998; far ends approach 0 and 1.
+        // Smooth bump in 0..1: at x = -twistLength it is 1 - 0.5/2^8 ≈ 0.998, at 0 it is 0.5, at
+        // +twistLength about 0.002; far out on either side it returns to 0.5.
         float t = 0.5f / Mathf.Pow(2, 2 * Mathf.Pow(locPos.x / twistLength + 1, 2))
             - 0.5f / Mathf.Pow(2, 2 * Mathf.Pow(locPos.x / twistLength - 1, 2))
             + 0.5f;
